@@ -14,6 +14,8 @@ namespace RalroVan
         static string monitorKeyListContent = "";
         static string systemSettingContent = "";
 
+        static FileSystemWatcher fileSystemWatcher;
+
         static void Main(string[] args)
         {
             try
@@ -28,6 +30,12 @@ namespace RalroVan
                 // any case, so the watched files resolve to the parent directory of this program's
                 // folder.
                 string monitorFileDir = dir.ToLower().Replace("minimonitordir\\", "");
+                fileSystemWatcher = new FileSystemWatcher(monitorFileDir);
+                fileSystemWatcher.Changed += fileSystemWatcher_EventHandle;
+                fileSystemWatcher.Created += fileSystemWatcher_EventHandle;
+                fileSystemWatcher.Deleted += fileSystemWatcher_EventHandle;
+                fileSystemWatcher.Renamed += fileSystemWatcher_Renamed;
+                fileSystemWatcher.EnableRaisingEvents = true;
 
                 //循环检查被监控的程序是否在运行
                 while (true)

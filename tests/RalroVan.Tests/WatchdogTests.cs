@@ -103,6 +103,17 @@ namespace RalroVan.Tests
         }
 
         [Fact]
+        public void RecreatesADeletedDataFileAtOnceFromMemory()
+        {
+            Start(program, "a");
+            Assert.True(Until(() => Copies().Length == 1));
+            File.WriteAllText(dir + "SystemSetting.odydata", "setting");
+            Thread.Sleep(500);
+            File.Delete(dir + "SystemSetting.odydata");
+            Assert.True(Until(() => File.Exists(dir + "SystemSetting.odydata") && File.ReadAllText(dir + "SystemSetting.odydata") == "setting", 2));
+        }
+
+        [Fact]
         public void ExitsAtOnceWithOneArgument()
         {
             Start(program);
