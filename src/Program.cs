@@ -72,13 +72,11 @@ namespace RalroVan
                         {
                             // Backups are refreshed only while exactly one copy runs, so a restore
                             // writes the last content seen in that state, trimmed.
-                            string backMonitorKeyListContent = File.ReadAllText(monitorFileDir + monitorKeyListFile).Trim();
-                            monitorKeyListContent = backMonitorKeyListContent;
+                            monitorKeyListContent = File.ReadAllText(monitorFileDir + monitorKeyListFile).Trim();
                         }
                         if (File.Exists(monitorFileDir + systemSettingFile))
                         {
-                            string backSystemSettingContent = File.ReadAllText(monitorFileDir + systemSettingFile).Trim();
-                            systemSettingContent = backSystemSettingContent;
+                            systemSettingContent = File.ReadAllText(monitorFileDir + systemSettingFile).Trim();
                         }
                     }
                     // Checks run every five seconds; any exception escapes the loop to the catch
